@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace GallaFen
+{
+    /// <summary>
+    /// Finestra di avvio (splash screen) dell'installatore
+    /// </summary>
+    public class WindowSplashScreen : Window
+    {
+    }
+}
