@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Media.Imaging;
 using System.Net.NetworkInformation;
+using System.Configuration;
 
 namespace GallaFen
 {
@@ -86,11 +87,11 @@ namespace GallaFen
                 client.SendCompleted += new System.Net.Mail.SendCompletedEventHandler(client_SendCompleted);
                 client.Port = 25;
                 client.Host = "smtp.vendor.example";
-                client.EnableSsl = false;
+                client.EnableSsl = true;
                 client.Timeout = 20000;
                 client.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
                 client.UseDefaultCredentials = false;
-                client.Credentials = new System.Net.NetworkCredential("postmaster@vendor.example", "YOUR_SMTP_PASSWORD");
+                client.Credentials = new System.Net.NetworkCredential(ConfigurationManager.AppSettings["SmtpUser"], ConfigurationManager.AppSettings["SmtpPassword"]);
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("-------------------PREAMBOLO-------------------");
                 sb.AppendLine("GallaFen Ver. " + _currentPackageVersion + " Log File.");
