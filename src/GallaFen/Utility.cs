@@ -712,7 +712,7 @@ namespace GallaFen
                         if (nertworkService != null)
                         {
                             name = nertworkService.GetValue("DisplayName") as string;
-                            if (name != null && name.ToLower().Contains(c_name))
+                            if (name != null && name.ToLower().Contains(c_name) && !name.Equals(SoftwareSolverX64Name, StringComparison.OrdinalIgnoreCase))
                                 if (!fileNames.ContainsKey(nertworkService.GetValue("DisplayVersion") as string))
                                     fileNames.Add(nertworkService.GetValue("DisplayVersion") as string, name);
                         }
@@ -724,21 +724,23 @@ namespace GallaFen
             }
             if (fileNames.Count > 0)
             {
-                int _vv = 0;
+                long _vv = 0;
                 int nn = -1;
                 for (int i = 0; i < fileNames.Count; i++)
                 {
                     string[] strs = fileNames.Keys[i].Split(new char[] { '.' });
-                    int vv = 0;
+                    long vv = 0;
                     for (int ii = 0; ii < strs.Length; ii++)
                     {
                         int v;
                         Int32.TryParse(strs[ii], out v);
-                        int mv = 0;
+                        long mv = 0;
                         if (ii == 0)
-                            mv = 10000;
+                            mv = 10000000000;
                         else if (ii == 1)
-                            mv = 100;
+                            mv = 100000;
+                        else if (ii == 2)
+                            mv = 1;
                         vv = vv + (v * mv);
                     }
                     if (_vv < vv)

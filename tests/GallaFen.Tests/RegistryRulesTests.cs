@@ -50,15 +50,17 @@ namespace GallaFen
         }
 
         [Fact]
-        public void ReadInstalledVersionAndNameAnswersTheHighestVersion()
+        public void ReadInstalledVersionAndNameAnswersTheHighestVersionOfTheMainPackage()
         {
             Assert.Equal(new[] { "0.0.0", "NoName" }, Utility.ReadInstalledVersionAndName("LORVEMEX Arches and Vaults"));
 
             RegisterProduct("GallaFenTestOldest", "LORVEMEX Arches and Vaults 19.20", "19.20.0");
             RegisterProduct("GallaFenTestOlder", "LORVEMEX Arches and Vaults 20.9", "20.9.0");
             RegisterProduct("GallaFenTestNewer", "LORVEMEX Arches and Vaults 20.10", "20.10.0");
+            RegisterProduct("GallaFenTestNewest", "LORVEMEX Arches and Vaults 20.10.2", "20.10.2");
+            RegisterProduct("GallaFenTestSolverX64", "LORVEMEX Arches and Vaults Solver x64", "20.11.0");
 
-            Assert.Equal(new[] { "20.10.0", "LORVEMEX Arches and Vaults 20.10" }, Utility.ReadInstalledVersionAndName("LORVEMEX Arches and Vaults"));
+            Assert.Equal(new[] { "20.10.2", "LORVEMEX Arches and Vaults 20.10.2" }, Utility.ReadInstalledVersionAndName("LORVEMEX Arches and Vaults"));
         }
 
         [Fact]
