@@ -583,7 +583,7 @@ namespace GallaFen
             if (Environment.Is64BitOperatingSystem)
                 TargetDir = ReadProgramFilesX64();
             else
-                TargetDir = ReadProgramFilesX86();
+                TargetDir = ProgramFilesx86();
             TargetDir = TargetDir + @"\Example Vendor\" + _productName;
             TargetDir = Path.GetFullPath(TargetDir);
             return TargetDir;
