@@ -650,7 +650,7 @@ namespace GallaFen
                         _error = ErrorEnum.NotInstalledWindowsInstaller;
                         return false;
                 }
-                arguments = "\" " + setup + "\" /quiet /norestart";
+                arguments = "\"" + setup + "\" /quiet /norestart";
             }
             else
             {
@@ -716,7 +716,7 @@ namespace GallaFen
                     process.StartInfo.CreateNoWindow = true;
                     process.StartInfo.UseShellExecute = false;
                     Log("FileName = " + command + ", arguments = " + arguments + ", setup = " + setup, false);
-                    process.StartInfo.Arguments = "/C " + arguments;
+                    process.StartInfo.Arguments = arguments;
                     try
                     {
                         process.Start();
@@ -830,7 +830,7 @@ namespace GallaFen
 
                 string command = "/i \"" + vcexe + "\" /q /norestart";
                 Log(command, false);
-                process.StartInfo.Arguments = "/C " + command;
+                process.StartInfo.Arguments = command;
                 try
                 {
                     process.Start();
@@ -893,7 +893,7 @@ namespace GallaFen
                 process.StartInfo.UseShellExecute = false;
                 string command = "TARGETDIR=\"" + installDir + "\" /i \"" + _sourceDir + "bin\\LorvemexInstaller.msi\" /qb /norestart /L \"" + logFile + "\"";
                 Log(command, false);
-                process.StartInfo.Arguments = "/C " + command;
+                process.StartInfo.Arguments = command;
                 try
                 {
                     process.Start();
@@ -1043,7 +1043,7 @@ namespace GallaFen
                     process.StartInfo.CreateNoWindow = true;
                     process.StartInfo.UseShellExecute = false;
                     Log(command);
-                    process.StartInfo.Arguments = "/C " + command;
+                    process.StartInfo.Arguments = command;
                     try
                     {
                         process.Start();
