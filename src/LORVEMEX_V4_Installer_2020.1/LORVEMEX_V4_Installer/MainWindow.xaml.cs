@@ -625,7 +625,7 @@ namespace GallaFen
             string uri = "";
             if (OSVersionInfo.IsWinXP())
             {
-                uri = @"http://www.installer-host.example/LORVEMEX/WindowsInstaller45/WindowsXP-KB942288-v3-x86.exe";
+                uri = @"https://www.installer-host.example/LORVEMEX/WindowsInstaller45/WindowsXP-KB942288-v3-x86.exe";
                 setup = _sourceDir + @"bin\WindowsXP-KB942288-v3-x86.exe";
                 command = setup;
                 arguments = "/passive /norestart";
@@ -637,11 +637,11 @@ namespace GallaFen
                 switch (OSVersionInfo.OSBits)
                 {
                     case OSVersionInfo.SoftwareArchitecture.Bit32:
-                        uri = @"http://www.installer-host.example/LORVEMEX/WindowsInstaller45/Windows6.0-KB942288-v2-x86.msu";
+                        uri = @"https://www.installer-host.example/LORVEMEX/WindowsInstaller45/Windows6.0-KB942288-v2-x86.msu";
                         setup = _sourceDir + @"bin\Windows6.0-KB942288-v2-x86.msu";
                         break;
                     case OSVersionInfo.SoftwareArchitecture.Bit64:
-                        uri = @"http://www.installer-host.example/LORVEMEX/WindowsInstaller45/Windows6.0-KB942288-v2-x64.msu";
+                        uri = @"https://www.installer-host.example/LORVEMEX/WindowsInstaller45/Windows6.0-KB942288-v2-x64.msu";
                         setup = _sourceDir + @"bin\Windows6.0-KB942288-v2-x64.msu";
                         break;
                     default:
@@ -766,7 +766,7 @@ namespace GallaFen
                 return false;
             }
 
-            string uri = "http://www.installer-host.example/LORVEMEX/XNA/xnafx40_redist.msi";
+            string uri = "https://www.installer-host.example/LORVEMEX/XNA/xnafx40_redist.msi";
             bool firstAttempt = true;
             while (firstAttempt)
             {
