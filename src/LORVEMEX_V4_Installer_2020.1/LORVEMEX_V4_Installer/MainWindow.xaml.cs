@@ -953,7 +953,15 @@ namespace GallaFen
             try
             {
                 Log("Install Font 100");
-                int res = AddFontResource("fonts\\" + font);
+                string fontFile = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), font);
+                File.Copy(_sourceDir + "fonts\\" + font, fontFile, true);
+                var platform = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
+                using (RegistryKey hklmReg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, platform))
+                using (RegistryKey fonts = hklmReg.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts", true))
+                {
+                    fonts.SetValue(System.IO.Path.GetFileNameWithoutExtension(font) + " (TrueType)", font);
+                }
+                int res = AddFontResource(fontFile);
                 Log("Install Font 200");
                 int lastError = Marshal.GetLastWin32Error();
                 if (lastError != 0)
