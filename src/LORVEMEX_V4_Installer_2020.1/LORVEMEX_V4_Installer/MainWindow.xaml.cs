@@ -108,11 +108,13 @@ namespace GallaFen
             if (!Utility.HasAdministratorPrivileges())
             {
                 Utility_ErrorEvent("In order to install Lorvemex is required administration privilages!");
+                return;
             }
             
             if (!InitLog())
             {
                 Utility_ErrorEvent("Error in InitLog: " + _lastError);
+                return;
             }
             InitControls();
         }
