@@ -257,10 +257,10 @@ namespace GallaFen
                         if (key != null)
                             foreach (RegistryKey subkey in key.GetSubKeyNames().Select(keyName => key.OpenSubKey(keyName)))
                             {
-                                RegistryKey nertworkService = subkey.OpenSubKey("InstallProperties");
-                                if (nertworkService != null)
+                                RegistryKey installProperties = subkey.OpenSubKey("InstallProperties");
+                                if (installProperties != null)
                                 {
-                                    name = nertworkService.GetValue("DisplayName") as string;
+                                    name = installProperties.GetValue("DisplayName") as string;
                                     if (name != null && name.ToLower().Equals(c_name))
                                         return true;
                                 }
@@ -277,12 +277,12 @@ namespace GallaFen
 
         internal static bool IsLorvemexInstalled(string _currentPackageVersion = "")
         {
-            bool doInstall = IsInstalledByName(SoftwareName + " " + _currentPackageVersion);
-            if (!doInstall && !String.IsNullOrEmpty(SoftwareName))
-                doInstall = Utility.IsInstalledByName(SoftwareName);
-            if (!doInstall && !String.IsNullOrEmpty(SoftwareNameOld))
-                doInstall = Utility.IsInstalledByName(SoftwareNameOld + " " + _currentPackageVersion);
-            return doInstall;
+            bool installed = IsInstalledByName(SoftwareName + " " + _currentPackageVersion);
+            if (!installed && !String.IsNullOrEmpty(SoftwareName))
+                installed = Utility.IsInstalledByName(SoftwareName);
+            if (!installed && !String.IsNullOrEmpty(SoftwareNameOld))
+                installed = Utility.IsInstalledByName(SoftwareNameOld + " " + _currentPackageVersion);
+            return installed;
         }
         internal static bool IsLorvemexSolverX64Installed()
         {
@@ -381,17 +381,17 @@ namespace GallaFen
         }
         internal static bool IsInstalledByProductCode(string ProdCode)
         {
-            bool toInstall = false;
+            bool installed = false;
             try
             {
                 ProductStateEnum check = (ProductStateEnum)MsiQueryProductState(ProdCode);
                 if (check == ProductStateEnum.INSTALLSTATE_ABSENT || check == ProductStateEnum.INSTALLSTATE_DEFAULT)
-                    toInstall = true;
+                    installed = true;
             }
             catch
             {
             }
-            return toInstall;
+            return installed;
         }
 
         internal static string GetInstalledVersion(string c_name)
@@ -451,11 +451,11 @@ namespace GallaFen
         {
             VersionCompareEnum result = VersionCompareEnum.after;
 
-            string NPackageVersion = ReadLorvemexPackageInstalledVersion(SoftwareName);
-            if (NPackageVersion == "0.0.0")
+            string InstalledPackageVersion = ReadLorvemexPackageInstalledVersion(SoftwareName);
+            if (InstalledPackageVersion == "0.0.0")
                 result = VersionCompareEnum.NotInstalled;
 
-            string[] verCurPackage = NPackageVersion.ToString().Split(new char[] { '.' });
+            string[] verCurPackage = InstalledPackageVersion.Split(new char[] { '.' });
             string[] verNextPackage = NewPackageVersion.Split(new char[] { '.' });
 
             int v = Convert.ToInt32(verNextPackage[0]);
@@ -544,10 +544,10 @@ namespace GallaFen
             {
                 RegistryView regview = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
                 using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, regview))
-                using (RegistryKey CommonFilesDir = hklm.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion"))
+                using (RegistryKey currentVersion = hklm.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion"))
                 {
-                    if (CommonFilesDir.GetValue("ProgramFilesDir", value) != null)
-                        value = CommonFilesDir.GetValue("ProgramFilesDir", value).ToString();
+                    if (currentVersion.GetValue("ProgramFilesDir", value) != null)
+                        value = currentVersion.GetValue("ProgramFilesDir", value).ToString();
                 }
             }
             catch (Exception)
@@ -562,10 +562,10 @@ namespace GallaFen
             {
                 RegistryView regview = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
                 using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, regview))
-                using (RegistryKey CommonFilesDir = hklm.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion"))
+                using (RegistryKey currentVersion = hklm.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion"))
                 {
-                    if (CommonFilesDir.GetValue("ProgramFilesDir (x86)", value) != null)
-                        value = CommonFilesDir.GetValue("ProgramFilesDir (x86)", value).ToString();
+                    if (currentVersion.GetValue("ProgramFilesDir (x86)", value) != null)
+                        value = currentVersion.GetValue("ProgramFilesDir (x86)", value).ToString();
                 }
             }
             catch (Exception)
@@ -697,7 +697,7 @@ namespace GallaFen
             string[] list = new string[2];
             list[0] = "0.0.0";
             list[1] = "NoName";
-            SortedList<string, string> fileNames = new SortedList<string, string>();
+            SortedList<string, string> versionNames = new SortedList<string, string>();
             try
             {
                 string name;
@@ -708,13 +708,13 @@ namespace GallaFen
                     RegistryKey key = hklm.OpenSubKey(registryKey);
                     foreach (string subKeyName in key.GetSubKeyNames())
                     {
-                        RegistryKey nertworkService = key.OpenSubKey(subKeyName + "\\InstallProperties");
-                        if (nertworkService != null)
+                        RegistryKey installProperties = key.OpenSubKey(subKeyName + "\\InstallProperties");
+                        if (installProperties != null)
                         {
-                            name = nertworkService.GetValue("DisplayName") as string;
+                            name = installProperties.GetValue("DisplayName") as string;
                             if (name != null && name.ToLower().Contains(c_name) && !name.Equals(SoftwareSolverX64Name, StringComparison.OrdinalIgnoreCase))
-                                if (!fileNames.ContainsKey(nertworkService.GetValue("DisplayVersion") as string))
-                                    fileNames.Add(nertworkService.GetValue("DisplayVersion") as string, name);
+                                if (!versionNames.ContainsKey(installProperties.GetValue("DisplayVersion") as string))
+                                    versionNames.Add(installProperties.GetValue("DisplayVersion") as string, name);
                         }
                     }
                 }
@@ -722,35 +722,35 @@ namespace GallaFen
             catch (Exception)
             {
             }
-            if (fileNames.Count > 0)
+            if (versionNames.Count > 0)
             {
-                long _vv = 0;
-                int nn = -1;
-                for (int i = 0; i < fileNames.Count; i++)
+                long highestWeight = 0;
+                int highestIndex = -1;
+                for (int i = 0; i < versionNames.Count; i++)
                 {
-                    string[] strs = fileNames.Keys[i].Split(new char[] { '.' });
-                    long vv = 0;
-                    for (int ii = 0; ii < strs.Length; ii++)
+                    string[] numbers = versionNames.Keys[i].Split(new char[] { '.' });
+                    long weight = 0;
+                    for (int ii = 0; ii < numbers.Length; ii++)
                     {
                         int v;
-                        Int32.TryParse(strs[ii], out v);
-                        long mv = 0;
+                        Int32.TryParse(numbers[ii], out v);
+                        long multiplier = 0;
                         if (ii == 0)
-                            mv = 10000000000;
+                            multiplier = 10000000000;
                         else if (ii == 1)
-                            mv = 100000;
+                            multiplier = 100000;
                         else if (ii == 2)
-                            mv = 1;
-                        vv = vv + (v * mv);
+                            multiplier = 1;
+                        weight = weight + (v * multiplier);
                     }
-                    if (_vv < vv)
+                    if (highestWeight < weight)
                     {
-                        nn = i;
-                        _vv = vv;
+                        highestIndex = i;
+                        highestWeight = weight;
                     }
                 }
-                list[0] = fileNames.Keys[nn];
-                list[1] = fileNames.Values[nn];                
+                list[0] = versionNames.Keys[highestIndex];
+                list[1] = versionNames.Values[highestIndex];                
                 return list;
             }
             return list;
