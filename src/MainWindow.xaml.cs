@@ -254,8 +254,6 @@ namespace GallaFen
             {
                 using (StreamWriter sw = new StreamWriter(_pathLog))
                 {
-                    string date = String.Format("{0}", DateTime.Now).ToString();
-
                     sw.WriteLine("-------------------PREAMBOLO-------------------");
                     sw.WriteLine("GallaFen Log File.");
                     sw.WriteLine("In questo file sono riportate tutte le operazioni più critiche eseguite dall'applicazione");
@@ -269,7 +267,7 @@ namespace GallaFen
                     sw.WriteLine("Memoria per file di paging: " + Environment.SystemPageSize);
                     sw.WriteLine("CLR Version:                " + Environment.Version);
                     sw.WriteLine("Working set del processo:   " + Environment.WorkingSet);
-                    sw.WriteLine("Date:                       " + date);
+                    sw.WriteLine("Date:                       " + DateTime.Now);
                     sw.WriteLine("-------------------INIT------------------------");
                 }
             }
@@ -985,8 +983,7 @@ namespace GallaFen
         #endregion
         void LorvemexInitTxtWrite(string content)
         {
-            string path = System.IO.Path.GetTempPath();
-            string initTxt = path + @"LorveMexInit\HistaInit.txt";
+            string initTxt = _pathTemp + "HistaInit.txt";
 
             File.Delete(initTxt);
             using (StreamWriter sw = new StreamWriter(initTxt))

@@ -164,8 +164,7 @@ namespace GallaFen
                 request.Timeout = timeout;
                 response = request.GetResponse();
                 Stream stream = response.GetResponseStream();
-                var encode = Encoding.GetEncoding("utf-8");
-                var sr = new StreamReader(stream, encode);
+                var sr = new StreamReader(stream, Encoding.UTF8);
                 while (!sr.EndOfStream)
                 {
                     title = sr.ReadLine();
@@ -204,13 +203,11 @@ namespace GallaFen
             string result = "0.0.0";
             try
             {
-                Object installerObj = Activator.CreateInstance(Type.GetTypeFromProgID("WindowsInstaller.Installer"));
-                Installer installer = (Installer)installerObj;
+                Installer installer = (Installer)Activator.CreateInstance(Type.GetTypeFromProgID("WindowsInstaller.Installer"));
                 Database database = installer.OpenDatabase(msi, 0);
                 View view = database.OpenView("SELECT `Value` FROM `Property` WHERE `Property`='" + name + "'");
-                Record record = null;
-                view.Execute(record);
-                record = view.Fetch();
+                view.Execute();
+                Record record = view.Fetch();
                 result = record[1].ToString();
             }
             catch (Exception ex)
@@ -312,8 +309,6 @@ namespace GallaFen
         /// </summary>
         internal static bool IsSqlServerInstalled()
         {
-            string computerName = System.Environment.MachineName;
-            string DataSource = Path.GetTempPath() + @"LorvemexInit\";
             RegistryView regview = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
             using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, regview))
             {
