@@ -10,10 +10,6 @@ namespace EventLoggerAndDebug
     public partial class MessageBoxWindow : Window
     {
 
-       
-       
-        #region Ручная table1
-
         public static MessageBoxResult Show(string content, string titolo = "", MessageBoxButton b = MessageBoxButton.OK, MessageBoxImage i = MessageBoxImage.Information, MessageBoxResult buttonDefault = MessageBoxResult.OK)
         {
 
@@ -71,7 +67,6 @@ namespace EventLoggerAndDebug
             this.Close();
         }
 
-        #endregion
 
 
 
