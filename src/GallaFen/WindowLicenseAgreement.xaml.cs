@@ -45,12 +45,12 @@ namespace GallaFen
 
         private void CheckBoxAgree_Checked(object sender, RoutedEventArgs e)
         {
-            this.BottonAgree.IsEnabled = true;
+            this.ButtonAgree.IsEnabled = true;
         }
 
         private void CheckBoxAgree_Unchecked(object sender, RoutedEventArgs e)
         {
-            this.BottonAgree.IsEnabled = false;
+            this.ButtonAgree.IsEnabled = false;
         }
 
         private void Init(string AgreementFile)
@@ -65,7 +65,7 @@ namespace GallaFen
                 MessageBoxWindow.Show("Unable to find file in " + AgreementFile, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
 
             this.CheckBoxAgree.IsChecked = false;
-            this.BottonAgree.IsEnabled = false;
+            this.ButtonAgree.IsEnabled = false;
         }
     }
 }
