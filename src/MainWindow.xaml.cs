@@ -138,7 +138,7 @@ namespace GallaFen
             labelRelease.Content = _currentPackageVersion;
             labelPackage.Content = "Package ver. " + _currentPackageVersion;
             labelInstalledVersion.Visibility = System.Windows.Visibility.Hidden;
-            button2.Visibility = System.Windows.Visibility.Hidden;
+            buttonUninstall.Visibility = System.Windows.Visibility.Hidden;
 
             InstallDir = Utility.GetTargetDir(_productName);
             txtInstallDir.Text = InstallDir;
@@ -147,11 +147,11 @@ namespace GallaFen
 
             if (_error == ErrorEnum.NotUninstalledPackage)
             {
-                canvas1.Visibility = System.Windows.Visibility.Visible;
+                panelRequirements.Visibility = System.Windows.Visibility.Visible;
                 if (_isInstalledCurrentPackage == Utility.VersionCompareEnum.equal)
                 {
-                    LabelStatus.Content = "A computer restart is required."; ;
-                    button1.Content = "Reboot computer";
+                    LabelStatus.Content = "A computer restart is required.";
+                    buttonInstall.Content = "Reboot computer";
                 }
             }
             else
@@ -181,7 +181,7 @@ namespace GallaFen
                 _isPackageAlreadyInstalled = Utility.IsLorvemexInstalled(_currentPackageVersion);
                 Log("IsPackageAlreadyInstalled: " + _isPackageAlreadyInstalled.ToString(), false);
 
-                string olderVersion = Utility.ReadLorvemexPackageInstalledVersion("LORVEMEX Arches and Vaults");
+                string olderVersion = Utility.ReadLorvemexPackageInstalledVersion(Utility.SoftwareName);
 
                 if (_isPackageAlreadyInstalled || olderVersion != "0.0.0")
                 {
@@ -208,7 +208,7 @@ namespace GallaFen
                             {
                                 ellipseLorvemexPackage.Fill = System.Windows.Media.Brushes.Yellow;
                                 labelLorvemexPackages.Content = "LORVEMEX package is older than installed ones";
-                                button1.Content = "Install";
+                                buttonInstall.Content = "Install";
                                 LabelStatus.Content = "This is an old version than installed one";
                                 checkBoxUninstallOldVersion.IsChecked = false;
                             }
@@ -217,7 +217,7 @@ namespace GallaFen
                             {
                                 ellipseLorvemexPackage.Fill = System.Windows.Media.Brushes.Green;
                                 labelLorvemexPackages.Content = "LORVEMEX package is installed";
-                                button1.Content = "Reinstall";
+                                buttonInstall.Content = "Reinstall";
                                 LabelStatus.Content = "LORVEMEX is installed";
                             }
                             break;
@@ -225,7 +225,7 @@ namespace GallaFen
                             {
                                 ellipseLorvemexPackage.Fill = System.Windows.Media.Brushes.Yellow;
                                 labelLorvemexPackages.Content = "LORVEMEX package is not updated";
-                                button1.Content = "Update";
+                                buttonInstall.Content = "Update";
                                 LabelStatus.Content = "Update LorveMex";
                             }
                             break;
@@ -235,7 +235,7 @@ namespace GallaFen
                             }
                             break;
                     }
-                    button2.Visibility = System.Windows.Visibility.Visible;
+                    buttonUninstall.Visibility = System.Windows.Visibility.Visible;
                 }
                 else
                 {
@@ -301,7 +301,7 @@ namespace GallaFen
 
         #region "INSTALL & UNINSTALL BUTTONS EVENTS"
 
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void buttonInstall_Click(object sender, RoutedEventArgs e)
         {
             switch (_isInstalledCurrentPackage)
             {
@@ -347,10 +347,10 @@ namespace GallaFen
                 {
                     Utility.SendMail("Installation required", content, _currentPackageVersion);
 
-                    button1.Content = content;
+                    buttonInstall.Content = content;
                     //Please wait...
-                    button1.IsEnabled = false;
-                    button2.IsEnabled = false;
+                    buttonInstall.IsEnabled = false;
+                    buttonUninstall.IsEnabled = false;
                     buttonClose.IsEnabled = false;
 
                     _uninstallOldVersion = checkBoxUninstallOldVersion.IsChecked.Value;
@@ -378,15 +378,15 @@ namespace GallaFen
             this.Close();
         }
 
-        private void button2_Click(object sender, RoutedEventArgs e)
+        private void buttonUninstall_Click(object sender, RoutedEventArgs e)
         {
             MessageBoxResult result1 = MessageBoxWindow.Show("Do you want to uninstall LORVEMEX Arches and Vaults?", _titleWin, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.OK);
             if (result1 == MessageBoxResult.Yes)
             {
                 //Please wait...
-                button2.Content = "Uninstalling...";
-                button1.IsEnabled = false;
-                button2.IsEnabled = false;
+                buttonUninstall.Content = "Uninstalling...";
+                buttonInstall.IsEnabled = false;
+                buttonUninstall.IsEnabled = false;
                 buttonClose.IsEnabled = false;
 
                 Thread UninstallThread = new Thread(Uninstall);
@@ -399,7 +399,7 @@ namespace GallaFen
         private delegate void ValueArgDelegate(int Value);
 
         /// <summary>
-        /// Ctrompiato per essere gestito da thread
+        /// Richiama UpdateUI tramite il Dispatcher, per essere chiamato da thread
         /// </summary>
         /// <param name="_value"></param>
         void UpdateUIinThread(int _value)
@@ -427,8 +427,8 @@ namespace GallaFen
                         if (_error == ErrorEnum.NotUninstalledPackage)
                         {
                             LabelStatus.Content = "A reboot is required.";
-                            button1.Content = "Reboot computer";
-                            button1.IsEnabled = true;
+                            buttonInstall.Content = "Reboot computer";
+                            buttonInstall.IsEnabled = true;
                             buttonClose.IsEnabled = true;
 
                             //auto step reboot -> step install
@@ -444,8 +444,8 @@ namespace GallaFen
                         else
                         {
                             LabelStatus.Content = "Error in " + LabelStatus.Content.ToString();
-                            button1.IsEnabled = false;
-                            button2.IsEnabled = false;
+                            buttonInstall.IsEnabled = false;
+                            buttonUninstall.IsEnabled = false;
                             buttonClose.IsEnabled = true;
                         }
                     }
@@ -501,10 +501,10 @@ namespace GallaFen
                         LabelStatus.Content = "LORVEMEX is installed";
                         labelInstalledVersion.Content = "Current ver. " + _currentPackageVersion;
                         labelInstalledVersion.Visibility = System.Windows.Visibility.Visible;
-                        button1.Content = "Reinstall";
-                        button1.IsEnabled = true;
-                        button2.Visibility = System.Windows.Visibility.Visible;
-                        button2.IsEnabled = true;
+                        buttonInstall.Content = "Reinstall";
+                        buttonInstall.IsEnabled = true;
+                        buttonUninstall.Visibility = System.Windows.Visibility.Visible;
+                        buttonUninstall.IsEnabled = true;
                         buttonClose.IsEnabled = true;
                         if (File.Exists(pathEXE))
                         {
@@ -675,10 +675,10 @@ namespace GallaFen
                 return false;
             }
 
-            bool firstAttempt = true;
-            while (firstAttempt)
+            bool download = true;
+            while (download)
             {
-                firstAttempt = false;
+                download = false;
                 DownloadWindow _window = new DownloadWindow(uri, setup);
                 try
                 {
@@ -693,7 +693,7 @@ namespace GallaFen
                     var result = MessageBoxWindow.Show("Error 4062: Unable to download Windows Installer 4.5. Do you want to restart download?", _titleWin, MessageBoxButton.YesNo, MessageBoxImage.Error, MessageBoxResult.OK);
                     if (MessageBoxResult.Yes == result)
                     {
-                        firstAttempt = true;
+                        download = true;
                         File.Delete(setup);
                     }
                     else
@@ -767,10 +767,10 @@ namespace GallaFen
             }
 
             string uri = "https://www.installer-host.example/LORVEMEX/XNA/xnafx40_redist.msi";
-            bool firstAttempt = true;
-            while (firstAttempt)
+            bool download = true;
+            while (download)
             {
-                firstAttempt = false;
+                download = false;
                 DownloadWindow _window = new DownloadWindow(uri, setupMsi);
                 try
                 {
@@ -785,7 +785,7 @@ namespace GallaFen
                     var result = MessageBoxWindow.Show("Error 4001: Unable to download XNA Framework 4.0 setup. Do you want to restart download?", _titleWin, MessageBoxButton.YesNo, MessageBoxImage.Error, MessageBoxResult.OK);
                     if (MessageBoxResult.Yes == result)
                     {
-                        firstAttempt = true;
+                        download = true;
                         File.Delete(setupMsi);
                     }
                     else
@@ -868,7 +868,7 @@ namespace GallaFen
 
             if (_uninstallOldVersion)
             {
-                string[] UninstalledProgram = Utility.ReadInstalledVersionAndName("LORVEMEX Arches and Vaults");
+                string[] UninstalledProgram = Utility.ReadInstalledVersionAndName(Utility.SoftwareName);
                 if (UninstalledProgram[0] != "0.0.0")
                 {
                     if (_isInstalledCurrentPackage == Utility.VersionCompareEnum.after || _isInstalledCurrentPackage == Utility.VersionCompareEnum.equal)
@@ -1016,7 +1016,7 @@ namespace GallaFen
             
             //COMPATIBILITA CON TUTTE LE ALTRE VERSIONI
             //2) Leggiamo la versione installata: se è diversa da 0.0.0 la disinstalliamo
-            string[] OlderLorvemexVersion = Utility.ReadInstalledVersionAndName("LORVEMEX Arches and Vaults");
+            string[] OlderLorvemexVersion = Utility.ReadInstalledVersionAndName(Utility.SoftwareName);
             if (OlderLorvemexVersion[0] != "0.0.0")
             {
                 UninstallLorvemexVersionPackage(OlderLorvemexVersion);
@@ -1026,14 +1026,14 @@ namespace GallaFen
         {
             UpdateUIinThread(131);
             if (VersionToUninstall == null)
-                return UninstallProgram("LORVEMEX Arches and Vaults");
+                return UninstallProgram(Utility.SoftwareName);
             else
                 return UninstallProgram(VersionToUninstall[1]);
         }
         bool UninstallLorvemexSolverX64Packages()
         {
             UpdateUIinThread(130);
-            return UninstallProgram("LORVEMEX Arches and Vaults Solver x64");
+            return UninstallProgram(Utility.SoftwareSolverX64Name);
         }
         bool UninstallProgram(string msiName)
         {
@@ -1123,16 +1123,16 @@ namespace GallaFen
             {
                 using (RegistryKey software = hklmReg.OpenSubKey("SOFTWARE", true))
                 {
-                    using (RegistryKey newKeys1 = software.CreateSubKey("LorvemexSoftware", RegistryKeyPermissionCheck.ReadWriteSubTree))
+                    using (RegistryKey lorvemexSoftwareKey = software.CreateSubKey(Utility.RegistryKeyLorvemexFolder, RegistryKeyPermissionCheck.ReadWriteSubTree))
                     {
-                        using (RegistryKey newKeys2 = newKeys1.CreateSubKey("Lorvemex", RegistryKeyPermissionCheck.ReadWriteSubTree))
+                        using (RegistryKey lorvemexKey = lorvemexSoftwareKey.CreateSubKey(Utility.RegistryKeyLorvemexNode, RegistryKeyPermissionCheck.ReadWriteSubTree))
                         {
-                            newKeys2.SetValue("Version", _currentPackageVersion);
-                            newKeys2.SetValue("TempDir", AppDomain.CurrentDomain.BaseDirectory);
-                            newKeys2.SetValue("Date", DateTime.UtcNow.ToString());
-                            newKeys2.Close();
+                            lorvemexKey.SetValue("Version", _currentPackageVersion);
+                            lorvemexKey.SetValue("TempDir", AppDomain.CurrentDomain.BaseDirectory);
+                            lorvemexKey.SetValue("Date", DateTime.UtcNow.ToString());
+                            lorvemexKey.Close();
                         }
-                        newKeys1.Close();
+                        lorvemexSoftwareKey.Close();
                     }
                     software.Close();
                 }
@@ -1173,7 +1173,7 @@ namespace GallaFen
             //chiudi l'installazione
             if (File.Exists(pathEXE))
             {
-                RunExe(pathEXE, false); ;
+                RunExe(pathEXE, false);
             }
             Close();
 
