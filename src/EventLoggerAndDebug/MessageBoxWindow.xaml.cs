@@ -10,10 +10,10 @@ namespace EventLoggerAndDebug
     public partial class MessageBoxWindow : Window
     {
 
-        public static MessageBoxResult Show(string content, string titolo = "", MessageBoxButton b = MessageBoxButton.OK, MessageBoxImage i = MessageBoxImage.Information, MessageBoxResult buttonDefault = MessageBoxResult.OK)
+        public static MessageBoxResult Show(string content, string titolo = "", MessageBoxButton buttons = MessageBoxButton.OK, MessageBoxImage image = MessageBoxImage.Information, MessageBoxResult buttonDefault = MessageBoxResult.OK)
         {
 
-            MessageBoxWindow msgbox = new MessageBoxWindow(content, titolo, b);
+            MessageBoxWindow msgbox = new MessageBoxWindow(content, titolo, buttons);
             msgbox.ShowDialog();
             return msgbox.ret;
         }

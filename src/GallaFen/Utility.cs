@@ -189,16 +189,16 @@ namespace GallaFen
         public static string GetVersion(string msi)
         {
             if (File.Exists(msi))
-                return Get(msi, "ProductVersion");
+                return GetProperty(msi, "ProductVersion");
             return "file not found: " + msi;
         }
         public static string GetProductName(string msi)
         {
             if (File.Exists(msi))
-                return Get(msi, "ProductName");
+                return GetProperty(msi, "ProductName");
             return "file not found: " + msi;
         }
-        private static string Get(string msi, string name)
+        private static string GetProperty(string msi, string name)
         {
             string result = "0.0.0";
             try
