@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace EventLoggerAndDebug
 {
     /// <summary>
-    /// Логика взаимодействия для messageboxwindow.xaml
+    /// Логика взаимодействия для MessageBoxWindow.xaml
     /// </summary>
     public partial class MessageBoxWindow : Window
     {
